@@ -45,8 +45,8 @@ namespace WebSign
 			private enum ESubmitFlags : byte
 		{
 			WSF_ORIGINALSIZE	= 0x01,
-			WSF_STRINGFORMAT	= 0x10,
-			WSF_UNICODESTRING	= 0x20,
+			WSF_BINARYDATA		= 0x10,
+			WSF_STRINGFORMAT	= 0x20,
 			WSF_LONGDATA		= 0x40
 		}
 
