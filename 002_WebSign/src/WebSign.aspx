@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="WebSign.WebSign" AutoEventWireup="false" %>
