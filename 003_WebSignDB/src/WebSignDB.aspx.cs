@@ -68,6 +68,9 @@ namespace WebSignDB
           Image1.ImageUrl = "WebSignDB.aspx?IP=" + IP;
         }
       }
+      catch (System.Threading.ThreadAbortException) {
+        // Response.End() ends the page by aborting its thread: no error
+      }
       catch (Exception ex) {
         Response.Write("<H3 style=\"color:red\"> !!!ERROR!!! " + ex.Message + "</H3>");
         Response.End();

@@ -1,0 +1,6 @@
+CREATE TABLE Signatures (
+	IPAddress TEXT,
+	SignTime DATETIME,
+	SignatureData TEXT,
+	SignaturePicture BLOB
+);
