@@ -134,8 +134,9 @@ namespace Tests
 			Assert.Equal("1|" + SignatureServerTests.Hex16Bit + "|1", oQuery.StandardOutput.ReadToEnd().Trim());
 
 			byte[] oData = Send("003_WebSignDB/src/WebSignDB.aspx?IP=127.0.0.1", null, "image/gif");
-			Assert.Equal(new Size(500, 200), Picture(oData).Size);
-			Assert.Equal(Color.Black.ToArgb(), Picture(oData).GetPixel(10, 11).ToArgb());
+			Bitmap oStored = Picture(oData);
+			Assert.Equal(new Size(500, 200), oStored.Size);
+			Assert.Equal(Color.Black.ToArgb(), oStored.GetPixel(10, 11).ToArgb());
 			Assert.DoesNotContain("ERROR", Encoding.ASCII.GetString(oData));
 		}
 
