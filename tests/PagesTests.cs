@@ -64,6 +64,8 @@ namespace Tests
 	{
 		// one curve, (10,20)-(80,20), 100 x 50
 		private static readonly byte[] Line = Encoding.ASCII.GetBytes("0000100020064003200020A145014");
+		// a tap at (5,5), then the same line
+		private static readonly byte[] TapAndLine = Encoding.ASCII.GetBytes("000020003006400320001050500020A145014");
 		private static readonly byte[] NoCurves = Encoding.ASCII.GetBytes("00000000000640032");
 		private static readonly byte[] NotSignature = Encoding.ASCII.GetBytes("no signature");
 		private readonly WebApplication m_oApp;
@@ -99,6 +101,9 @@ namespace Tests
 			Assert.Equal(Color.Black.ToArgb(), oPicture.GetPixel(40, 20).ToArgb());
 			// the GIF's palette holds white as (248,248,248)
 			Assert.True(oPicture.GetPixel(40, 30).GetBrightness() > 0.9);
+
+			Bitmap oTapped = Picture(Send("002_WebSign/src/WebSign.aspx", TapAndLine, "image/gif"));
+			Assert.Equal(Color.Black.ToArgb(), oTapped.GetPixel(40, 20).ToArgb());
 		}
 
 		[Fact]
@@ -119,6 +124,8 @@ namespace Tests
 			// (10,11)-(80,11), 175 px lower
 			Assert.True(IsBlue(oPicture.GetPixel(45, 186)));
 			Assert.False(IsBlue(oPicture.GetPixel(45, 11)));
+
+			Assert.True(IsBlue(Picture(Send("002_WebSign/src/PicSign.aspx", TapAndLine, "image/jpeg")).GetPixel(45, 195)));
 
 			Bitmap oCroc = Picture(Send("002_WebSign/src/PicSign.aspx", new byte[0], "image/jpeg"));
 			Assert.False(IsBlue(oCroc.GetPixel(45, 186)));

@@ -28,7 +28,7 @@ namespace WebSign
 						{
 							pts[i][j].Y += 175;
 						}
-						gr.DrawLines(Pens.Blue, pts[i]);
+						if(pts[i].Length > 1) gr.DrawLines(Pens.Blue, pts[i]);
 					}
 				}
 			}

@@ -122,7 +122,7 @@ namespace WebSign
 			{
 				for(int i = 0; i < nGen; i++)
 				{
-					gr.DrawLines(Pens.Black, pts[i]);
+					if(pts[i].Length > 1) gr.DrawLines(Pens.Black, pts[i]);
 				}
 			}
 			gr.Dispose();
