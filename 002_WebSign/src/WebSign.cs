@@ -110,13 +110,13 @@ namespace WebSign
 			gr.FillRectangle(Brushes.White, 0, 0, sz.Width, sz.Height);
 			if(nGen < 0)
 			{
-				gr.DrawString("Error!!!", new Font("Arial", 9.0F), 
-					Brushes.Black, 1.0f, 1.0f);
+				using(Font oFont = new Font("Arial", 9.0F))
+					gr.DrawString("Error!!!", oFont, Brushes.Black, 1.0f, 1.0f);
 			}
 			else if(nGen == 0)
 			{
-				gr.DrawString("Empty!!!", new Font("Arial", 9.0F), 
-					Brushes.Black, 1.0f, 1.0f);
+				using(Font oFont = new Font("Arial", 9.0F))
+					gr.DrawString("Empty!!!", oFont, Brushes.Black, 1.0f, 1.0f);
 			}
 			else
 			{
