@@ -23,8 +23,9 @@ namespace WebSignDB
       string connectionString = "Provider=Microsoft.Jet.OLEDB.4.0;"
         + "Data Source=" + dbFile; 
  
+      OleDbConnection connection = null;
       try {
-        OleDbConnection connection = new OleDbConnection(connectionString);
+        connection = new OleDbConnection(connectionString);
         connection.Open();
 
         OleDbCommand cmdDelete = new OleDbCommand();
@@ -61,7 +62,7 @@ namespace WebSignDB
           // save image into memory stream
           MemoryStream stream = new MemoryStream();
           server.Picture.Save(stream, ImageFormat.Gif);
-          cmdDelete.Parameters.Add("SignaturePicture", OleDbType.VarBinary).Value = stream.GetBuffer();
+          cmdDelete.Parameters.Add("SignaturePicture", OleDbType.VarBinary).Value = stream.ToArray();
           cmdDelete.ExecuteNonQuery();
           connection.Close();
 
@@ -74,6 +75,9 @@ namespace WebSignDB
       catch (Exception ex) {
         Response.Write("<H3 style=\"color:red\"> !!!ERROR!!! " + ex.Message + "</H3>");
         Response.End();
+      }
+      finally {
+        if (null != connection) connection.Close();
       }
     }
 
