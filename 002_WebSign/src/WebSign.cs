@@ -9,13 +9,13 @@ namespace WebSign
 	{
 		private static byte ReadHex(BinaryReader rdr)
 		{
-			byte b1 = (byte)(rdr.ReadByte() - (byte)'0');
-			if(b1 > 9) b1 -= (byte)7;
+			byte b1 = (byte)(rdr.ReadByte() - '0');
+			if(b1 > 9) b1 -= 7;
 
-			byte b0 = (byte)(rdr.ReadByte() - (byte)'0');
-			if(b0 > 9) b0 -= (byte)7;
+			byte b0 = (byte)(rdr.ReadByte() - '0');
+			if(b0 > 9) b0 -= 7;
 
-			return ((byte)((int)b1 << 4 | (int)b0));
+			return (byte)(b1 << 4 | b0);
 		}
 
 		private static int ReadData(BinaryReader rdr, ESubmitFlags bFlags)

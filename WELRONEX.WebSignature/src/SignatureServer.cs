@@ -97,9 +97,9 @@ namespace WELRONEX.WebSignature
 		protected static byte ReadHex(BinaryReader rdr)
 		{
 			byte h = (byte)(rdr.ReadByte() - '0');
-			if (h > 9) h -= (byte)(0x07);
+			if (h > 9) h -= 0x07;
 			byte l = (byte)(rdr.ReadByte() - '0');
-			if (l > 9) l -= (byte)(0x07);
+			if (l > 9) l -= 0x07;
 			return (byte)((h << 4) | (l));
 		}
 
@@ -112,17 +112,17 @@ namespace WELRONEX.WebSignature
 			/// <summary>
 			/// Data are in binary
 			/// </summary>
-			WSF_BINARYDATA = (byte)(0x10),
+			WSF_BINARYDATA = 0x10,
 
 			/// <summary>
 			/// Data are in string format
 			/// </summary>
-			WSF_STRINGFORMAT = (byte)(0x20),
+			WSF_STRINGFORMAT = 0x20,
 
 			/// <summary>
 			/// Data are in 16-bit format
 			/// </summary>
-			WSF_LONGDATA = (byte)(0x40),
+			WSF_LONGDATA = 0x40,
 
 			/// <summary>
 			/// Capturing control is set on 'use original size' mode
