@@ -18,11 +18,11 @@ namespace WebSign
 				Size sz = new Size();
 			
 				BinaryReader rdr = new BinaryReader(Request.InputStream);
-				int nGen = WebSign.ReadPoints(rdr, ref pts, ref sz);
+				int nCurves = WebSign.ReadPoints(rdr, ref pts, ref sz);
 				
-				if(nGen > 0)
+				if(nCurves > 0)
 				{
-					for(int i = 0; i < nGen; i++)
+					for(int i = 0; i < nCurves; i++)
 					{
 						for(int j = 0; j < pts[i].GetLength(0); j++)
 						{

@@ -53,7 +53,7 @@ namespace WebSign
 		public static int ReadPoints(BinaryReader rdr, ref Point[][] pts, ref Size sz)
 		{
 			if(rdr == null) return 0;
-			int nGen = 0;
+			int nCurve = 0;
 			try
 			{
 				ESubmitFlags bFlags = (ESubmitFlags)rdr.ReadByte();
@@ -61,37 +61,37 @@ namespace WebSign
 
 				bDescrFlags |= ESubmitFlags.WSF_LONGDATA;
 
-				int nGenCnt = ReadData(rdr, bDescrFlags);
+				int nCurves = ReadData(rdr, bDescrFlags);
 				int nTotPts = ReadData(rdr, bDescrFlags);
 				sz.Width = ReadData(rdr, bDescrFlags);
 				sz.Height = ReadData(rdr, bDescrFlags);
 
-				pts = new Point[nGenCnt][];
+				pts = new Point[nCurves][];
 
-				for(int iGenCnt = 0; iGenCnt < nGenCnt; iGenCnt++)
+				for(int iCurve = 0; iCurve < nCurves; iCurve++)
 				{
 					int nPnts = ReadData(rdr, bDescrFlags);
 					if(nPnts > 0)
 					{
-						pts[nGen] = new Point[nPnts];
+						pts[nCurve] = new Point[nPnts];
 						for(int iPts = 0; iPts < nPnts; iPts++)
 						{
-							pts[nGen][iPts].X = ReadData(rdr, bFlags);
-							pts[nGen][iPts].Y = ReadData(rdr, bFlags);
+							pts[nCurve][iPts].X = ReadData(rdr, bFlags);
+							pts[nCurve][iPts].Y = ReadData(rdr, bFlags);
 						}
 
 						nTotPts -= nPnts;
-						nGen++;
+						nCurve++;
 					}
 				}
 
-				if(nTotPts != 0) nGen = -1;
+				if(nTotPts != 0) nCurve = -1;
 			}
 			catch
 			{
-				nGen = -1;
+				nCurve = -1;
 			}
-			return nGen;
+			return nCurve;
 		}
 
 		private void Page_Load(object sender, System.EventArgs e)
@@ -100,27 +100,27 @@ namespace WebSign
 			Size sz = new Size(45, 15);
 
 			BinaryReader rdr = new BinaryReader(Request.InputStream);
-			int nGen = ReadPoints(rdr, ref pts, ref sz);
+			int nCurves = ReadPoints(rdr, ref pts, ref sz);
 			
-			if(nGen <= 0) sz = new Size(45, 15);
+			if(nCurves <= 0) sz = new Size(45, 15);
 
 			Bitmap pic = new Bitmap(sz.Width, sz.Height);
 			Graphics gr = Graphics.FromImage(pic);
 
 			gr.FillRectangle(Brushes.White, 0, 0, sz.Width, sz.Height);
-			if(nGen < 0)
+			if(nCurves < 0)
 			{
 				using(Font oFont = new Font("Arial", 9.0F))
 					gr.DrawString("Error!!!", oFont, Brushes.Black, 1.0f, 1.0f);
 			}
-			else if(nGen == 0)
+			else if(nCurves == 0)
 			{
 				using(Font oFont = new Font("Arial", 9.0F))
 					gr.DrawString("Empty!!!", oFont, Brushes.Black, 1.0f, 1.0f);
 			}
 			else
 			{
-				for(int i = 0; i < nGen; i++)
+				for(int i = 0; i < nCurves; i++)
 				{
 					if(pts[i].Length > 1) gr.DrawLines(Pens.Black, pts[i]);
 				}
