@@ -28,14 +28,14 @@ namespace WebSignDB
         connection = new OleDbConnection(connectionString);
         connection.Open();
 
-        OleDbCommand cmdDelete = new OleDbCommand();
-        cmdDelete.Connection = connection;
+        OleDbCommand command = new OleDbCommand();
+        command.Connection = connection;
         string IP = Request.QueryString["IP"];
         if (null != IP && 0 < IP.Length) {
           // we are being asked for the signature image
-          cmdDelete.CommandText = "SELECT SignaturePicture FROM Signatures WHERE IPAddress=?";
-          cmdDelete.Parameters.Add("IPAddress", OleDbType.Char).Value = IP;
-          MemoryStream stream = new MemoryStream((byte []) cmdDelete.ExecuteScalar());
+          command.CommandText = "SELECT SignaturePicture FROM Signatures WHERE IPAddress=?";
+          command.Parameters.Add("IPAddress", OleDbType.Char).Value = IP;
+          MemoryStream stream = new MemoryStream((byte []) command.ExecuteScalar());
           System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
           Response.CacheControl = "no-cache";
           Response.ContentType = "image/gif";
@@ -51,19 +51,19 @@ namespace WebSignDB
         SignatureServer server = new SignatureServer();
         if (server.SetSignature(Request.InputStream))  {
           IP = Request.Params["REMOTE_ADDR"];
-          cmdDelete.CommandText = "DELETE FROM Signatures WHERE IPAddress=?";
-          cmdDelete.Parameters.Add("IPAddress", OleDbType.Char).Value = IP;
-          cmdDelete.ExecuteNonQuery();
+          command.CommandText = "DELETE FROM Signatures WHERE IPAddress=?";
+          command.Parameters.Add("IPAddress", OleDbType.Char).Value = IP;
+          command.ExecuteNonQuery();
 
-          cmdDelete.CommandText = "INSERT INTO Signatures (IPAddress, SignTime, SignatureData, "
+          command.CommandText = "INSERT INTO Signatures (IPAddress, SignTime, SignatureData, "
             + "SignaturePicture) VALUES (?,?,?,?)";
-          cmdDelete.Parameters.Add("SignTime", OleDbType.Date).Value = DateTime.Now;
-          cmdDelete.Parameters.Add("SignatureData", OleDbType.Char).Value = server.SignatureString;
+          command.Parameters.Add("SignTime", OleDbType.Date).Value = DateTime.Now;
+          command.Parameters.Add("SignatureData", OleDbType.Char).Value = server.SignatureString;
           // save image into memory stream
           MemoryStream stream = new MemoryStream();
           server.Picture.Save(stream, ImageFormat.Gif);
-          cmdDelete.Parameters.Add("SignaturePicture", OleDbType.VarBinary).Value = stream.ToArray();
-          cmdDelete.ExecuteNonQuery();
+          command.Parameters.Add("SignaturePicture", OleDbType.VarBinary).Value = stream.ToArray();
+          command.ExecuteNonQuery();
           connection.Close();
 
           Image1.ImageUrl = "WebSignDB.aspx?IP=" + IP;
