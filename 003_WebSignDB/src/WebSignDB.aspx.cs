@@ -64,7 +64,6 @@ namespace WebSignDB
           server.Picture.Save(stream, ImageFormat.Gif);
           command.Parameters.Add("SignaturePicture", OleDbType.VarBinary).Value = stream.ToArray();
           command.ExecuteNonQuery();
-          connection.Close();
 
           Image1.ImageUrl = "WebSignDB.aspx?IP=" + IP;
         }
